@@ -26,8 +26,8 @@ public class GUItext : UnityEngine.MonoBehaviour {
 		var args = Environment.GetCommandLineArgs();
 		for (var i = 1; i < args.Length; i++) {
 			// The first argument not starting with "-" is taken as the image path and the scan
-			// stops there. An empty argument makes Substring throw here.
-			if(args[i].Substring(0,1) != "-"){
+			// stops there.
+			if(!args[i].StartsWith("-")){
 				loadTextureFile(args[i]);
 				break;
 			}
