@@ -34,9 +34,9 @@ public class GUItext : UnityEngine.MonoBehaviour {
 			// These Unity options take a value, so the following argument is skipped rather than
 			// read as the image path.
 			if(args[i].ToLower() == "-executemethod")i++;
-			if(args[i].ToLower() == "-exportpackage")i++;
-			if(args[i].ToLower() == "-logfile")i++;
-			if(args[i].ToLower() == "-projectpath")i++;
+			if(i < args.Length && args[i].ToLower() == "-exportpackage")i++;
+			if(i < args.Length && args[i].ToLower() == "-logfile")i++;
+			if(i < args.Length && args[i].ToLower() == "-projectpath")i++;
 		}
 	} 
 
@@ -194,6 +194,12 @@ public class GUItext : UnityEngine.MonoBehaviour {
 		}
 
 	    var sphere = UnityEngine.GameObject.Find("PanoramaSphere");
+		if(www.error != null){
+			dialogtext = "ERROR";
+			yield return new UnityEngine.WaitForSeconds(2);
+			dispmode = 0;
+			yield break;
+		}
 		sphere.renderer.material.mainTexture = www.texture; 
 		sphere.renderer.material.mainTexture.wrapMode = UnityEngine.TextureWrapMode.Repeat;
 		dispmode = 0;

@@ -1,12 +1,6 @@
 // A plain stand-in for the Unity player, and the program's start: it sets up the scene
-// (PanoramaSphere and the GUItext script), calls Start, then runs about fifty frames a second.
-// Each frame takes at most one line of standard input:
-//   key          a key is pressed
-//   type TEXT    TEXT is typed into the text field
-//   click LABEL  the button with that label is clicked
-//   mouse X Y    the pointer moves there (y counted down from the top)
-// It prints each frame that differs from the last one printed: "sphere WIDTHxHEIGHT" (or
-// "sphere none"), then the GUI's lines.
+// (PanoramaSphere and the GUItext script), calls Start, then runs about fifty frames a second,
+// each taking at most one input line. README.md lists the input lines and what it prints.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

@@ -41,16 +41,19 @@ namespace UnityEngine {
 		MemoryStream data = new MemoryStream();
 		long length;
 		public volatile bool isDone;
+		public string error;
 
 		public WWW(string url) {
 			new Thread(() => {
 				try {
 					using var client = new HttpClient();
 					using var response = client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).Result;
+					response.EnsureSuccessStatusCode();
 					length = response.Content.Headers.ContentLength ?? 0;
 					response.Content.ReadAsStream().CopyTo(data);
-				} catch (Exception){
-					// A fetch that fails ends done with no bytes.
+				} catch (Exception e){
+					// A fetch that fails, or answers with an error status, ends done with its error and no bytes.
+					error = e.Message;
 					data.SetLength(0);
 				}
 				isDone = true;

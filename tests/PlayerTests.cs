@@ -27,8 +27,8 @@ public class PlayerTests {
 		return output;
 	}
 
-	// Serves "page", "none" (a page without the value) and pano.png, 8000 bytes each 0.7 seconds,
-	// so that "Fetching html..." and the percentage show.
+	// Serves pano.png and "page/NAME", a page whose value is NAME, 8000 bytes each 0.7 seconds, so
+	// that "Fetching html..." and the percentage show; any other name is not found.
 	static string Serve() {
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -39,12 +39,12 @@ public class PlayerTests {
 		listener.Start();
 		var png = new MemoryStream();
 		new Image<Rgb24>(4000, 2000).SaveAsPng(png);
-		var page = System.Text.Encoding.UTF8.GetBytes($"<input type=\"hidden\" name=\"equirectanglar\" value=\"{root}pano.png\">");
 		new Thread(() => {
 			while(true){
 				var context = listener.GetContext();
 				var name = context.Request.Url.AbsolutePath;
-				var body = name == "/pano.png" ? png.ToArray() : name == "/page" ? page : new byte[0];
+				var body = name == "/pano.png" ? png.ToArray() : name.StartsWith("/page/") ? System.Text.Encoding.UTF8.GetBytes($"<input type=\"hidden\" name=\"equirectanglar\" value=\"{root}{name.Substring(6)}\">") : new byte[0];
+				if(body.Length == 0)context.Response.StatusCode = 404;
 				context.Response.ContentLength64 = body.Length;
 				for(var i = 0; i < body.Length; i += 8000){
 					Thread.Sleep(700);
@@ -92,7 +92,7 @@ public class PlayerTests {
 
 	[Fact]
 	public void LinkLoadsPanoramaShowingProgress() {
-		var output = Run("key\ntype "+Server+"page\nclick Load\n");
+		var output = Run("key\ntype "+Server+"page/pano.png\nclick Load\n");
 		Assert.Contains("box (460,525,200,30) Fetching html...\nbox (1260,525,200,30) Fetching html...\n", output);
 		Assert.Contains("Fetching equirectanglar(0%)...", output);
 		Assert.Matches(@"Fetching equirectanglar\([1-9][0-9]%\)", output);
@@ -100,8 +100,8 @@ public class PlayerTests {
 	}
 
 	[Fact]
-	public void PageWithoutValueOrEmptyFieldShowsErrorThenCloses() {
-		foreach(var input in new[] { "key\ntype "+Server+"none\nclick Load\n", "key\nclick Load\n" }){
+	public void MissingTextureOrEmptyFieldShowsErrorThenCloses() {
+		foreach(var input in new[] { "key\ntype "+Server+"page/gone.png\nclick Load\n", "key\nclick Load\n" }){
 			var watch = Stopwatch.StartNew();
 			var output = Run(input);
 			Assert.True(watch.Elapsed.TotalSeconds >= 2);
