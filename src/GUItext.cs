@@ -42,19 +42,15 @@ public class GUItext : UnityEngine.MonoBehaviour {
 
 	public virtual void loadTextureFile(string fname) {
 		var sphere = UnityEngine.GameObject.Find("PanoramaSphere");
-		var tex = (UnityEngine.Texture2D)null;
-		var fs = (System.IO.FileStream)null;
-		var reader = (System.IO.BinaryReader)null;
-		var bin = (byte[])null;
 		// Any failure to open or decode the file is ignored and the current texture stays.
 		try {
-			fs = new System.IO.FileStream(fname, System.IO.FileMode.Open);
-			reader = new System.IO.BinaryReader(fs);
-			bin = reader.ReadBytes((int)reader.BaseStream.Length);
+			var fs = new System.IO.FileStream(fname, System.IO.FileMode.Open);
+			var reader = new System.IO.BinaryReader(fs);
+			var bin = reader.ReadBytes((int)reader.BaseStream.Length);
 			reader.Close();
 
 			// LoadImage resizes the texture to the image, so the 0 by 0 size here does not matter.
-			tex = new UnityEngine.Texture2D(0, 0);
+			var tex = new UnityEngine.Texture2D(0, 0);
 			tex.LoadImage(bin);
 			sphere.renderer.material.mainTexture = tex; 
 			sphere.renderer.material.mainTexture.wrapMode = UnityEngine.TextureWrapMode.Repeat;
