@@ -72,7 +72,7 @@ public class GUItext : UnityEngine.MonoBehaviour {
 		// Initialize
 		var center = UnityEngine.Screen.width/2;
 		// Each eye's dialog is centred a fifth of the screen width either side of the middle. At
-		// 1920 wide the centres are 1520 and 400... that is, 560 and 1360.
+		// 1920 wide the centres are 560 and 1360.
 		var dialog_x = (int)(center - UnityEngine.Screen.width/4.8f);
 		var dialog_x2 = (int)(center + UnityEngine.Screen.width/4.8f);
 		var dialog_y = UnityEngine.Screen.height/2;
