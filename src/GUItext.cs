@@ -152,8 +152,8 @@ public class GUItext : UnityEngine.MonoBehaviour {
 	public virtual string ExtractURL(string url) {
 		// A bare run of letters and digits is taken as a share code and turned into a full link;
 		// anything else is passed through unchanged.
-		var match = new Regex("^[0-9a-zA-Z]+$");
-		if(match.IsMatch(url))url = "https://theta360.com/s/"+url;
+		var rgx = new Regex("^[0-9a-zA-Z]+$");
+		if(rgx.IsMatch(url))url = "https://theta360.com/s/"+url;
 		return url;
 	}
 
